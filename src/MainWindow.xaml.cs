@@ -781,6 +781,7 @@ namespace LISST_ABS
                 switch (attachedInstrument.GetType().Name)
                 {
                     case "ABS":
+                    case "ABSProfileMode":
                         manuals = Directory.GetFiles(exeDir, "*ABS*Manual*.pdf");
                         break;
                     case "AOBS":

@@ -33,6 +33,7 @@ namespace LISST_ABS.ABSNormalMode
         public double Cal_Conc;
         public string CalLogFile;
         public string CalComments;
+        private static RoutedEventHandler recalibrateHandler;
 
         public ABS(SerialPort port) : base(port) { }
 
@@ -166,9 +167,8 @@ namespace LISST_ABS.ABSNormalMode
                 WriteLineToFile(CalLogFile, "Calibration Comments = " + Properties.Settings.Default.ABSCalibrationNotes);
                 WriteLineToFile(CalLogFile, "Measurment Average = " + mainWindow.RunningAverage.ToString());
 
-                // The offset is taken at DateTime.MinValue, so daylight saving in effect now is
-                // not reflected.
-                WriteLineToFile(CalLogFile, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(new DateTime()));
+                // The offset is the one in force now, daylight saving included.
+                WriteLineToFile(CalLogFile, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now));
 
                 for (int i = 0; i < CalibrationData.Count; i++)
                 {
@@ -296,7 +296,7 @@ namespace LISST_ABS.ABSNormalMode
                     WriteLineToFile(mainWindow.LogFilePath, "Calibration Comments = " + Properties.Settings.Default.ABSCalibrationNotes);
                     WriteLineToFile(mainWindow.LogFilePath, "Measurment Average = " + mainWindow.RunningAverage.ToString());
 
-                    WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(new DateTime()));
+                    WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now));
                 }
                 // Local time is used. In the custom format "/" is the current culture's date
                 // separator, and the number uses the current culture too.
@@ -318,8 +318,11 @@ namespace LISST_ABS.ABSNormalMode
                 mainWindow.CalibrationGroupBox.Visibility = Visibility.Visible;
             }));
 
-            // Each call subscribes again, and every subscription runs the toggle on one click.
-            mainWindow.RecalibrateButton.Click += RecalibrateButton_Click;
+            // Only the connected instrument answers the button: the handler of the one before is
+            // taken off.
+            mainWindow.RecalibrateButton.Click -= recalibrateHandler;
+            recalibrateHandler = RecalibrateButton_Click;
+            mainWindow.RecalibrateButton.Click += recalibrateHandler;
         }
 
         override public void Disconnect()

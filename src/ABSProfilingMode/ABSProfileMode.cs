@@ -170,7 +170,7 @@ namespace LISST_ABS.ABSProfilingMode
                     WriteLineToFile(mainWindow.LogFilePath, "Calibration Date = " + Settings.Default.ABSCalibraitonDate);
                     WriteLineToFile(mainWindow.LogFilePath, "Calibration Comments = " + Settings.Default.ABSCalibrationNotes);
                     WriteLineToFile(mainWindow.LogFilePath, "Measurment Average = " + mainWindow.RunningAverage.ToString());
-                    WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(default(DateTime)));
+                    WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now));
                 }
 
                 // Each line holds the timestamp, the averaged backscatter, then every averaged

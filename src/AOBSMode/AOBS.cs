@@ -322,10 +322,9 @@ namespace LISST_ABS.AOBSMode
                     WriteLineToFile(mainWindow.LogFilePath, "ABS Firmware Version = " + InstrInfo.FirmwareVersion.ToString());
 
                     WriteLineToFile(mainWindow.LogFilePath, "Measurment Average = " + mainWindow.RunningAverage.ToString());                                       
-                    // Offset is evaluated at DateTime's minimum value, not the current time, so
-                    // daylight saving is not reflected. Record timestamps themselves are local
-                    // time.
-                    WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(new DateTime()));                    
+                    // Offset is the one in force now, daylight saving included, as record
+                    // timestamps are local time.
+                    WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now));                    
                 }
 
                 // One space-separated line per sample: timestamp, ABS, OBS and concentration, each

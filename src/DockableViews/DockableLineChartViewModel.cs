@@ -122,7 +122,7 @@ namespace LISST_ABS.DockableViews
         /// X is the running sample count starting at 1. Trimming never resets it; only
         /// ClearDataPoints does.
         /// </summary>
-        public void AddDataPoint(double y, bool logging, bool calibrating)        
+        public void AddDataPoint(double y, bool logging, bool calibrating = false)        
         {
             // The first sample seeds the minimum so the initial 0 is not kept. The minimum never
             // rises, so it still covers points that have scrolled off.
