@@ -33,7 +33,10 @@ namespace LISST_ABS.Tests
         /// <param name="answer">the reply to a command, or null for none</param>
         public PlayedInstrument(Func<string, string> answer = null)
         {
-            Assert(openpty(out master, out slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) == 0);
+            if (openpty(out master, out slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero) != 0)
+            {
+                throw new InvalidOperationException("no pseudo-terminal");
+            }
             // Raw before the port opens, so that nothing the instrument sends is echoed back.
             byte[] termios = new byte[256];
             tcgetattr(slave, termios);
@@ -103,11 +106,6 @@ namespace LISST_ABS.Tests
         {
             byte[] bytes = Encoding.ASCII.GetBytes(text);
             write(master, bytes, bytes.Length);
-        }
-
-        static void Assert(bool condition)
-        {
-            if (!condition) throw new InvalidOperationException("no pseudo-terminal");
         }
 
         public void Dispose()
