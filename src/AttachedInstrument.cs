@@ -5,6 +5,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Linq;
+using LISST_ABS.DockableViews;
 
 namespace LISST_ABS
 {
@@ -80,6 +81,14 @@ namespace LISST_ABS
         public abstract void GetDataAndUpdateDisplay(MainWindow mainWindow);
 
         public abstract void CustomizeDisplayForInstrument(MainWindow mainWindow);
+
+        /// <summary>
+        /// The chart with this tag, or null once the user has closed its pane.
+        /// </summary>
+        protected DockableLineChartViewModel FindChart(MainWindow mainWindow, DockableWindowTag tag)
+        {
+            return mainWindow.DockManager.VisibleDockableWindows.OfType<DockableLineChartViewModel>().FirstOrDefault(chart => chart.Tag == tag);
+        }
 
         public void WriteLineToFile(string LFile, string line)
         {

@@ -45,10 +45,14 @@ namespace LISST_ABS
         private int _runningAverage = Settings.Default.RunningAverage;
         private int numSamplesLogged;
         /// <summary>
-        /// Null until the first successful connection. MainWindow_Closing and OpenManual_Click both
-        /// check for that.
+        /// Null until the first successful connection, and after a prompt that names no known
+        /// instrument. MainWindow_Closing and OpenManual_Click both check for that.
         /// </summary>
         private AttachedInstrument attachedInstrument;
+        /// <summary>
+        /// The task that searches for the instrument or reads it. A new search waits for it to end.
+        /// </summary>
+        private Task searchTask;
         public string SerialNumber;
         private double _ABSCalibrationFactor = Settings.Default.ABSCalibrationFactor;
         private string _softwareUpdateText = "";
@@ -225,15 +229,15 @@ namespace LISST_ABS
             // Both run on the thread pool so the window appears without waiting for the network or
             // the serial ports.
             Task.Factory.StartNew(CheckForUpdates);
-            Task.Factory.StartNew(SearchForInstrument);
+            searchTask = Task.Factory.StartNew(SearchForInstrument);
         }
 
         private void CheckForUpdates()
         {
             try
             {
-                WebClient client = new WebClient();
-                StreamReader reader = new StreamReader(client.OpenRead("https://updates.example/downloads/Software/LISST-ABS/LISST-ABS_BroadcastUpdate.txt"));
+                using WebClient client = new WebClient();
+                using StreamReader reader = new StreamReader(client.OpenRead("https://updates.example/downloads/Software/LISST-ABS/LISST-ABS_BroadcastUpdate.txt"));
 
                 string latestVersionLine = string.Empty;
                 while (!reader.EndOfStream)
@@ -384,6 +388,16 @@ namespace LISST_ABS
             Settings.Default.Save();
 
             attachedInstrument = GetAttachedInstrument(port);
+            // An unknown instrument frees its port, and the search starts again as after a failed
+            // read.
+            if (attachedInstrument == null)
+            {
+                port.Close();
+                Connected = false;
+                if (Running)
+                    searchTask = Task.Factory.StartNew(SearchForInstrument);
+                return;
+            }
             SerialNumber = attachedInstrument.GetSerialNumber();
             WindowTitle = "LISST-ABS (Serial Number: " + SerialNumber + " - Connected on " + port.PortName + ")";
             attachedInstrument.CustomizeDisplayForInstrument(this);
@@ -446,7 +460,7 @@ namespace LISST_ABS
                     attachedInstrument.Disconnect();
                     Connected = false;
                     ShowDefaultDisplay();
-                    Task.Factory.StartNew(SearchForInstrument);
+                    searchTask = Task.Factory.StartNew(SearchForInstrument);
                 }
             }
         }
@@ -730,8 +744,8 @@ namespace LISST_ABS
                 // Wait a couple seconds for instument to return to sleep
                 Thread.Sleep(2000);
 
-                // restart search for instrument
-                Task.Factory.StartNew(SearchForInstrument);
+                // restart search for instrument once the old search or read has ended
+                searchTask = searchTask.ContinueWith(task => SearchForInstrument());
             }
         }
 
@@ -754,7 +768,7 @@ namespace LISST_ABS
 
                 Running = true;
 
-                Task.Factory.StartNew(parseInput);
+                searchTask = Task.Factory.StartNew(parseInput);
             }
             else
             {

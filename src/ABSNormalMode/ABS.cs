@@ -180,16 +180,16 @@ namespace LISST_ABS.ABSNormalMode
         }
 
         /// <summary>
-        /// Discarding buffered input makes the reading the next line received after this call, not
-        /// a stale one. ReadLine blocks until a newline or the port timeout. Parsing is
-        /// culture-invariant.
+        /// Whole lines already buffered are stale and dropped; a line still arriving keeps its
+        /// start, so the reading is that line and never just its tail. ReadLine blocks until a
+        /// newline or the port timeout. Parsing is culture-invariant.
         /// </summary>
         public ABSDataRecord GetDataRecord()
         {
             ABSDataRecord dataRecord = new ABSDataRecord();
             dataRecord.Error = AOBSError.NO_ERROR;
-            InstrumentPort.DiscardInBuffer();
-            string data = InstrumentPort.ReadLine();
+            string pending = InstrumentPort.ReadExisting();
+            string data = pending.Substring(pending.LastIndexOf('\n') + 1) + InstrumentPort.ReadLine();
             dataRecord.Date = System.DateTime.Now;
 
             double data2num;
@@ -281,7 +281,7 @@ namespace LISST_ABS.ABSNormalMode
             
             if (!mainWindow.DisablePlotting)
             {
-                ((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[0]).AddDataPoint(average, mainWindow.Logging, Calibrating);
+                FindChart(mainWindow, DockableWindowTag.Concentration)?.AddDataPoint(average, mainWindow.Logging, Calibrating);
             }
 
             if (mainWindow.Logging)

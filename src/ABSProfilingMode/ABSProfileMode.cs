@@ -49,10 +49,10 @@ namespace LISST_ABS.ABSProfilingMode
             returnDataRecord.Error = AOBSError.NO_ERROR;
             var DataArray_string = new string[75];
 
-            // Discarding buffered input first makes the line read reflect the sensor's latest
-            // output rather than a queued backlog.
-            InstrumentPort.DiscardInBuffer();
-            var recd_data = InstrumentPort.ReadLine();
+            // Whole lines already buffered are a stale backlog and dropped; a line still arriving
+            // keeps its start, so the record read is never just the tail of a line.
+            var pending = InstrumentPort.ReadExisting();
+            var recd_data = pending.Substring(pending.LastIndexOf('\n') + 1) + InstrumentPort.ReadLine();
             returnDataRecord.Date = DateTime.Now;
 
             recd_data = recd_data.Trim();
@@ -154,13 +154,14 @@ namespace LISST_ABS.ABSProfilingMode
 
             if (!mainWindow.DisablePlotting)
             {
-                ((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[0]).AddDataPoint(runningAverage, mainWindow.Logging, Calibrating);
-                ((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[1]).UpdatePlot(profileRunningAverage.Take(NumProfileBins).ToArray());
+                FindChart(mainWindow, DockableWindowTag.Concentration)?.AddDataPoint(runningAverage, mainWindow.Logging, Calibrating);
+                FindChart(mainWindow, DockableWindowTag.Profile)?.UpdatePlot(profileRunningAverage.Take(NumProfileBins).ToArray());
             }
 
             if (mainWindow.Logging)
             {
-                ((LineSeries)((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[1]).Plotmodel.Series[0]).Color = OxyColors.Lime;
+                if (FindChart(mainWindow, DockableWindowTag.Profile) is DockableLineChartViewModel profile)
+                    ((LineSeries)profile.Plotmodel.Series[0]).Color = OxyColors.Lime;
                 // The header is written only when the file does not exist yet, so appending to an
                 // existing log adds data lines only.
                 if (!File.Exists(mainWindow.LogFilePath))
@@ -181,8 +182,8 @@ namespace LISST_ABS.ABSProfilingMode
                 WriteLineToFile(mainWindow.LogFilePath, data);
             }
 
-            else
-                ((LineSeries)((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[1]).Plotmodel.Series[0]).Color = OxyColors.DodgerBlue;
+            else if (FindChart(mainWindow, DockableWindowTag.Profile) is DockableLineChartViewModel profile)
+                ((LineSeries)profile.Plotmodel.Series[0]).Color = OxyColors.DodgerBlue;
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace LISST_ABS.AOBSMode
             string[] FWSplit = InstrumentPort.ReadLine().Split(' ');
             if (FWSplit.Count() > 1)
             {
-                double.TryParse(FWSplit[1], out InstrInfo.FirmwareVersion);
+                double.TryParse(FWSplit[1], NumberStyles.Float, CultureInfo.InvariantCulture, out InstrInfo.FirmwareVersion);
             }
 
             InstrumentPort.DiscardInBuffer();
@@ -111,19 +111,19 @@ namespace LISST_ABS.AOBSMode
             if (OBSWipeSplit.Count() > 1)
             {
                 OBSWipeSplit = OBSWipeSplit[1].Trim().Split(' ');                
-                double.TryParse(OBSWipeSplit[0], out InstrInfo.OBSWipeInterval);
+                double.TryParse(OBSWipeSplit[0], NumberStyles.Float, CultureInfo.InvariantCulture, out InstrInfo.OBSWipeInterval);
             }
 
             string[] PairingSplit = InstrumentPort.ReadLine().Split('=');
             if (PairingSplit.Count() > 1)
             {
-                double.TryParse(PairingSplit[1], out InstrInfo.PairingFactor);
+                double.TryParse(PairingSplit[1], NumberStyles.Float, CultureInfo.InvariantCulture, out InstrInfo.PairingFactor);
             }
 
             string[] OffsetSplit = InstrumentPort.ReadLine().Split('=');
             if (OffsetSplit.Count() > 1)
             {
-                double.TryParse(OffsetSplit[1], out InstrInfo.OBSVoltageOffset);
+                double.TryParse(OffsetSplit[1], NumberStyles.Float, CultureInfo.InvariantCulture, out InstrInfo.OBSVoltageOffset);
             }
 
             // Last line of the parameter listing; its first digit run is taken as the OBS serial
@@ -183,22 +183,22 @@ namespace LISST_ABS.AOBSMode
             AOBSDataRecord dataRecord = new AOBSDataRecord();
             dataRecord.Error = AOBSError.NO_ERROR;
 
-            // Stale partial lines are dropped so the next ReadLine starts on a fresh record; this
-            // costs any complete line already buffered.
-            InstrumentPort.DiscardInBuffer();
+            // Whole lines already buffered are stale and dropped; a record still arriving keeps its
+            // start, so the record read is never just the tail of a line.
+            string pending = InstrumentPort.ReadExisting();
 
-            string output = "";
+            string output = pending.Substring(pending.LastIndexOf('\n') + 1);
 
             try
             {
-                output = InstrumentPort.ReadLine();
+                output += InstrumentPort.ReadLine();
             }
             catch (TimeoutException)
             {
                 mainWindow.Dispatcher.Invoke(() => mainWindow.TerminalWindowButton.IsEnabled = false);
                 Thread.Sleep((int)InstrInfo.OBSWipeDurationSec * 1000);
                 mainWindow.Dispatcher.Invoke(() => mainWindow.TerminalWindowButton.IsEnabled = true);
-                output = InstrumentPort.ReadLine();
+                output += InstrumentPort.ReadLine();
             }
             dataRecord.Date = DateTime.Now;
             output = output.Trim();
@@ -297,13 +297,12 @@ namespace LISST_ABS.AOBSMode
             mainWindow.DisplayedOBSValue = obsAve;
 
             string chartData;
-            // Indexes 0..2 rely on the order set in CustomizeDisplayForInstrument; closing a chart
-            // removes it from the collection and shifts or breaks these casts.
+            // Each chart is found by its tag, so a chart the user has closed is skipped.
             if (!mainWindow.DisablePlotting)
             {
-                ((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[0]).AddDataPoint(concentrationAve, mainWindow.Logging);
-                ((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[1]).AddDataPoint(acbAve, mainWindow.Logging);
-                ((DockableLineChartViewModel)mainWindow.DockManager.VisibleDockableWindows[2]).AddDataPoint(obsAve, mainWindow.Logging);
+                FindChart(mainWindow, DockableWindowTag.Concentration)?.AddDataPoint(concentrationAve, mainWindow.Logging);
+                FindChart(mainWindow, DockableWindowTag.ABS)?.AddDataPoint(acbAve, mainWindow.Logging);
+                FindChart(mainWindow, DockableWindowTag.OBS)?.AddDataPoint(obsAve, mainWindow.Logging);
 
              }
 
@@ -346,7 +345,7 @@ namespace LISST_ABS.AOBSMode
             {
 
                 // Clearing first means the three charts always land at indexes 0, 1 and 2, which
-                // GetDataAndUpdateDisplay depends on.
+                // the lines below depend on.
                 mainWindow.DockManager.VisibleDockableWindows.Clear();            
                 mainWindow.DockManager.VisibleDockableWindows.Add(new DockableLineChartViewModel(" Concentration (Combined Output) ", DockableWindowTag.Concentration)
                 {
@@ -462,7 +461,7 @@ namespace LISST_ABS.AOBSMode
             string[] output = InstrumentPort.ReadLine().Split('=');
             if (output.Count() > 1)
             {
-                double.TryParse(output[1], out result);
+                double.TryParse(output[1], NumberStyles.Float, CultureInfo.InvariantCulture, out result);
             }
 
             return result;

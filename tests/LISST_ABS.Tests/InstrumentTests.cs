@@ -13,10 +13,14 @@ namespace LISST_ABS.Tests
         {
             using (var instrument = new PlayedInstrument())
             {
-                ABSDataRecord record = instrument.WhileStreaming("12.5", new ABS(instrument.Port).GetDataRecord);
+                var abs = new ABS(instrument.Port);
+
+                ABSDataRecord record = instrument.WhileStreaming("12.5", abs.GetDataRecord);
+                ABSDataRecord joined = instrument.MidLine("12", "3.45", abs.GetDataRecord);
 
                 Assert.Equal(AOBSError.NO_ERROR, record.Error);
                 Assert.Equal(12.5, record.ACB);
+                Assert.Equal(123.45, joined.ACB);
             }
         }
 
@@ -42,11 +46,15 @@ namespace LISST_ABS.Tests
         {
             using (var instrument = new PlayedInstrument())
             {
-                ABSProfileDataRecord record = instrument.WhileStreaming("1.5  2\t3 40.25", new ABSProfileMode(instrument.Port).GetProfileDataRecord);
+                var abs = new ABSProfileMode(instrument.Port);
+
+                ABSProfileDataRecord record = instrument.WhileStreaming("1.5  2\t3 40.25", abs.GetProfileDataRecord);
+                ABSProfileDataRecord joined = instrument.MidLine("1 2", "5 6", abs.GetProfileDataRecord);
 
                 Assert.Equal(AOBSError.NO_ERROR, record.Error);
                 Assert.Equal(new[] { 1.5, 2, 3, 40.25 }, record.FullDataRecord);
                 Assert.Equal(40.25, record.ACB);
+                Assert.Equal(new[] { 1.0, 25, 6 }, joined.FullDataRecord);
             }
         }
 

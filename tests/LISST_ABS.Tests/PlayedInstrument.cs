@@ -65,6 +65,23 @@ namespace LISST_ABS.Tests
             }
         }
 
+        /// <summary>
+        /// Sends head, then starts read before the rest of the line comes, as when a read starts
+        /// while a streamed line is half sent.
+        /// </summary>
+        public T MidLine<T>(string head, string tail, Func<T> read)
+        {
+            Send(head);
+            Thread.Sleep(300);
+            T result = default;
+            Thread reading = new Thread(() => result = read());
+            reading.Start();
+            Thread.Sleep(500);
+            Send(tail + "\r\n");
+            reading.Join();
+            return result;
+        }
+
         void Listen()
         {
             byte[] buffer = new byte[256];
