@@ -45,6 +45,16 @@ namespace LISST_ABS
             }
         }
 
+        /// <summary>
+        /// Drops the whole lines already buffered, which are stale, and returns the start of a line
+        /// still arriving, so that a ReadLine after it gives that line and never just its tail.
+        /// </summary>
+        public string ReadStartOfArrivingLine()
+        {
+            string pending = InstrumentPort.ReadExisting();
+            return pending.Substring(pending.LastIndexOf('\n') + 1);
+        }
+
         public virtual string GetSerialNumber()
         {
             string num, value = "";

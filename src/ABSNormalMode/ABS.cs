@@ -188,8 +188,7 @@ namespace LISST_ABS.ABSNormalMode
         {
             ABSDataRecord dataRecord = new ABSDataRecord();
             dataRecord.Error = AOBSError.NO_ERROR;
-            string pending = InstrumentPort.ReadExisting();
-            string data = pending.Substring(pending.LastIndexOf('\n') + 1) + InstrumentPort.ReadLine();
+            string data = ReadStartOfArrivingLine() + InstrumentPort.ReadLine();
             dataRecord.Date = System.DateTime.Now;
 
             double data2num;

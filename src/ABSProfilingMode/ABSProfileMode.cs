@@ -51,8 +51,7 @@ namespace LISST_ABS.ABSProfilingMode
 
             // Whole lines already buffered are a stale backlog and dropped; a line still arriving
             // keeps its start, so the record read is never just the tail of a line.
-            var pending = InstrumentPort.ReadExisting();
-            var recd_data = pending.Substring(pending.LastIndexOf('\n') + 1) + InstrumentPort.ReadLine();
+            var recd_data = ReadStartOfArrivingLine() + InstrumentPort.ReadLine();
             returnDataRecord.Date = DateTime.Now;
 
             recd_data = recd_data.Trim();
@@ -152,16 +151,17 @@ namespace LISST_ABS.ABSProfilingMode
                 mainWindow.DisplayToScreen(runningAverage);
             }
 
+            DockableLineChartViewModel profileChart = FindChart(mainWindow, DockableWindowTag.Profile);
             if (!mainWindow.DisablePlotting)
             {
                 FindChart(mainWindow, DockableWindowTag.Concentration)?.AddDataPoint(runningAverage, mainWindow.Logging, Calibrating);
-                FindChart(mainWindow, DockableWindowTag.Profile)?.UpdatePlot(profileRunningAverage.Take(NumProfileBins).ToArray());
+                profileChart?.UpdatePlot(profileRunningAverage.Take(NumProfileBins).ToArray());
             }
 
             if (mainWindow.Logging)
             {
-                if (FindChart(mainWindow, DockableWindowTag.Profile) is DockableLineChartViewModel profile)
-                    ((LineSeries)profile.Plotmodel.Series[0]).Color = OxyColors.Lime;
+                if (profileChart != null)
+                    ((LineSeries)profileChart.Plotmodel.Series[0]).Color = OxyColors.Lime;
                 // The header is written only when the file does not exist yet, so appending to an
                 // existing log adds data lines only.
                 if (!File.Exists(mainWindow.LogFilePath))
@@ -182,8 +182,8 @@ namespace LISST_ABS.ABSProfilingMode
                 WriteLineToFile(mainWindow.LogFilePath, data);
             }
 
-            else if (FindChart(mainWindow, DockableWindowTag.Profile) is DockableLineChartViewModel profile)
-                ((LineSeries)profile.Plotmodel.Series[0]).Color = OxyColors.DodgerBlue;
+            else if (profileChart != null)
+                ((LineSeries)profileChart.Plotmodel.Series[0]).Color = OxyColors.DodgerBlue;
         }
 
         /// <summary>

@@ -183,11 +183,8 @@ namespace LISST_ABS.AOBSMode
             AOBSDataRecord dataRecord = new AOBSDataRecord();
             dataRecord.Error = AOBSError.NO_ERROR;
 
-            // Whole lines already buffered are stale and dropped; a record still arriving keeps its
-            // start, so the record read is never just the tail of a line.
-            string pending = InstrumentPort.ReadExisting();
-
-            string output = pending.Substring(pending.LastIndexOf('\n') + 1);
+            // A record still arriving keeps its start, so the record read is never just its tail.
+            string output = ReadStartOfArrivingLine();
 
             try
             {
