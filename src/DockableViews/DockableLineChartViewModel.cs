@@ -136,14 +136,14 @@ namespace LISST_ABS.DockableViews
             }
 
             _totalNumDataPoints++;
-            AreaSeries def = (AreaSeries)Plotmodel.Series[0];
-            def.Points.Add(new DataPoint(_totalNumDataPoints, y));
+            AreaSeries dataSeries = (AreaSeries)Plotmodel.Series[0];
+            dataSeries.Points.Add(new DataPoint(_totalNumDataPoints, y));
 
             // The oldest X of series 0 is removed from every series, so the overlays never reach
             // further back than the base line.
-            if (def.Points.Count > MaxNumDataPoints)
+            if (dataSeries.Points.Count > MaxNumDataPoints)
             {
-                double sampleToRemove = def.Points[0].X;
+                double sampleToRemove = dataSeries.Points[0].X;
                 foreach (AreaSeries series in Plotmodel.Series)
                 {
                     DataPoint point = series.Points.Find(p => p.X == sampleToRemove);
@@ -153,20 +153,20 @@ namespace LISST_ABS.DockableViews
             
             if (logging)
             {
-                AreaSeries inst = (AreaSeries)Plotmodel.Series[1];
-                inst.Points.Add(new DataPoint(_totalNumDataPoints, y));
+                AreaSeries loggingSeries = (AreaSeries)Plotmodel.Series[1];
+                loggingSeries.Points.Add(new DataPoint(_totalNumDataPoints, y));
                 // The overlays are capped on their own as well, because they can hold points with
                 // X values no longer in series 0.
-                if (inst.Points.Count > MaxNumDataPoints)
-                    inst.Points.RemoveAt(0);
+                if (loggingSeries.Points.Count > MaxNumDataPoints)
+                    loggingSeries.Points.RemoveAt(0);
             }
 
             if (calibrating)
             {
-                AreaSeries cal = (AreaSeries)Plotmodel.Series[2];
-                cal.Points.Add(new DataPoint(_totalNumDataPoints, y));
-                if (cal.Points.Count > MaxNumDataPoints)
-                    cal.Points.RemoveAt(0);
+                AreaSeries calibratingSeries = (AreaSeries)Plotmodel.Series[2];
+                calibratingSeries.Points.Add(new DataPoint(_totalNumDataPoints, y));
+                if (calibratingSeries.Points.Count > MaxNumDataPoints)
+                    calibratingSeries.Points.RemoveAt(0);
             }
             // Passing true makes OxyPlot re-read the point lists.
             Plotmodel.InvalidatePlot(true);
@@ -174,14 +174,14 @@ namespace LISST_ABS.DockableViews
 
         public void ClearLoggingDisplay()
         {
-            AreaSeries inst = (AreaSeries)Plotmodel.Series[1];
-            inst.Points.Clear();
+            AreaSeries loggingSeries = (AreaSeries)Plotmodel.Series[1];
+            loggingSeries.Points.Clear();
         }
 
         public void ClearCalibratingDisplay()
         {
-            AreaSeries cal = (AreaSeries)Plotmodel.Series[2];
-            cal.Points.Clear();
+            AreaSeries calibratingSeries = (AreaSeries)Plotmodel.Series[2];
+            calibratingSeries.Points.Clear();
         }
 
 
@@ -219,17 +219,17 @@ namespace LISST_ABS.DockableViews
 
             
 
-            AreaSeries globalCal = new AreaSeries
+            AreaSeries loggingSeries = new AreaSeries
             {
                 Color = OxyColors.Lime, Color2 = OxyColors.Transparent, StrokeThickness = 0, MarkerType = MarkerType.None, MarkerFill = OxyColors.Black, MarkerSize = 2, CanTrackerInterpolatePoints = false
             };
-            Plotmodel.Series.Add(globalCal);
+            Plotmodel.Series.Add(loggingSeries);
 
-            AreaSeries dataLogging = new AreaSeries
+            AreaSeries calibratingSeries = new AreaSeries
             {
                 Color = OxyColors.Red, Color2 = OxyColors.Transparent, StrokeThickness = 0, MarkerType = MarkerType.None, MarkerFill = OxyColors.Black, MarkerSize = 2, CanTrackerInterpolatePoints = false
             };
-            Plotmodel.Series.Add(dataLogging);
+            Plotmodel.Series.Add(calibratingSeries);
 
 
         }
