@@ -188,24 +188,24 @@ namespace LISST_ABS.ABSNormalMode
         {
             ABSDataRecord dataRecord = new ABSDataRecord();
             dataRecord.Error = AOBSError.NO_ERROR;
-            string data = ReadStartOfArrivingLine() + InstrumentPort.ReadLine();
+            string line = ReadStartOfArrivingLine() + InstrumentPort.ReadLine();
             dataRecord.Date = System.DateTime.Now;
 
-            double data2num;
-            if (!Double.TryParse(data.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out data2num))
+            double value;
+            if (!Double.TryParse(line.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 dataRecord.Error = AOBSError.DATA_PARSING_ERROR;
                 return dataRecord;
             }
 
-            dataRecord.ACB = data2num;
+            dataRecord.ACB = value;
 
             // The instrument sends -999 or -888 as sentinels; ACB keeps the sentinel value.
-            if (data2num == -999)
+            if (value == -999)
             {
                 dataRecord.Error = AOBSError.LOW_VOLTAGE;
             }
-            else if (data2num == -888)
+            else if (value == -888)
             {
                 dataRecord.Error = AOBSError.OBSTRUCTED_SAMPLE;
             }
@@ -299,8 +299,8 @@ namespace LISST_ABS.ABSNormalMode
                 }
                 // Local time is used. In the custom format "/" is the current culture's date
                 // separator, and the number uses the current culture too.
-                String output = dataRecord.Date.ToString("yyyy/MM/dd HH:mm:ss") + " " + average.ToString("0.00");
-                WriteLineToFile(mainWindow.LogFilePath, output);
+                String logLine = dataRecord.Date.ToString("yyyy/MM/dd HH:mm:ss") + " " + average.ToString("0.00");
+                WriteLineToFile(mainWindow.LogFilePath, logLine);
             }
         }
 

@@ -47,22 +47,21 @@ namespace LISST_ABS.ABSProfilingMode
             var returnDataRecord = new ABSProfileDataRecord();
 
             returnDataRecord.Error = AOBSError.NO_ERROR;
-            var DataArray_string = new string[75];
 
             // Whole lines already buffered are a stale backlog and dropped; a line still arriving
             // keeps its start, so the record read is never just the tail of a line.
-            var recd_data = ReadStartOfArrivingLine() + InstrumentPort.ReadLine();
+            var line = ReadStartOfArrivingLine() + InstrumentPort.ReadLine();
             returnDataRecord.Date = DateTime.Now;
 
-            recd_data = recd_data.Trim();
+            line = line.Trim();
             try
             {
                 // Whitespace runs of any length separate fields, and the line was trimmed so there
                 // is no empty leading or trailing field.
-                DataArray_string = Regex.Split(recd_data, @"\s{1,}");
+                var fields = Regex.Split(line, @"\s{1,}");
                 // A single non-numeric token fails the whole record. A blank line also fails,
                 // because splitting it yields one empty field.
-                returnDataRecord.FullDataRecord = Array.ConvertAll(DataArray_string, double.Parse);
+                returnDataRecord.FullDataRecord = Array.ConvertAll(fields, double.Parse);
             }
             catch
             {
@@ -98,10 +97,10 @@ namespace LISST_ABS.ABSProfilingMode
                 return;
             }
 
-            var acousticBackscatter = dataRecord.ACB * mainWindow.ABSCalibrationFactor;
+            var concentration = dataRecord.ACB * mainWindow.ABSCalibrationFactor;
             // Both averages are updated before the error checks, so the sentinel value also enters
             // the profile history for this record.
-            var runningAverage = AddToRunningAverage(ConcentrationRunningAverage, acousticBackscatter, mainWindow.RunningAverage);
+            var runningAverage = AddToRunningAverage(ConcentrationRunningAverage, concentration, mainWindow.RunningAverage);
             var profileRunningAverage = AddToRunningAverage(FullDataRecordRunningAverage, dataRecord.FullDataRecord, mainWindow.RunningAverage);
 
             if (dataRecord.Error == AOBSError.LOW_VOLTAGE)
@@ -174,12 +173,12 @@ namespace LISST_ABS.ABSProfilingMode
                     WriteLineToFile(mainWindow.LogFilePath, "Time = UTC" + TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now));
                 }
 
-                // Each line holds the timestamp, the averaged backscatter, then every averaged
+                // Each line holds the timestamp, the averaged concentration, then every averaged
                 // field of the profile.
-                string data = dataRecord.Date.ToString("yyyy/MM/dd HH:mm:ss")
+                string logLine = dataRecord.Date.ToString("yyyy/MM/dd HH:mm:ss")
                             + " " + runningAverage.ToString("0.00") + " "
                             + string.Join(" ", profileRunningAverage);
-                WriteLineToFile(mainWindow.LogFilePath, data);
+                WriteLineToFile(mainWindow.LogFilePath, logLine);
             }
 
             else if (profileChart != null)

@@ -80,12 +80,12 @@ namespace LISST_ABS.AOBSMode
             // First reply line is skipped; the serial number is the first digit run on the second
             // line, e.g. "SN: 1234" gives "1234".
             InstrumentPort.ReadLine();
-            string temp = InstrumentPort.ReadLine();
-            string tempSN = Regex.Match(temp, @"\d+").Value;
+            string line = InstrumentPort.ReadLine();
+            string serialNumber = Regex.Match(line, @"\d+").Value;
 
             // A failed parse leaves ABSSerialNumber at 0, but the raw digit string is still
             // returned.
-            double.TryParse(tempSN, out InstrInfo.ABSSerialNumber);
+            double.TryParse(serialNumber, out InstrInfo.ABSSerialNumber);
 
             // Next line is expected as "label: address"; without a colon the address stays null.
             string[] split = InstrumentPort.ReadLine().Split(':');
@@ -128,11 +128,11 @@ namespace LISST_ABS.AOBSMode
 
             // Last line of the parameter listing; its first digit run is taken as the OBS serial
             // number.
-            temp = InstrumentPort.ReadLine();
+            line = InstrumentPort.ReadLine();
 
-            double.TryParse(Regex.Match(temp, @"\d+").Value, out InstrInfo.OBSSerialNumber);
+            double.TryParse(Regex.Match(line, @"\d+").Value, out InstrInfo.OBSSerialNumber);
 
-            return tempSN;
+            return serialNumber;
         }
 
         /// <summary>
@@ -209,14 +209,14 @@ namespace LISST_ABS.AOBSMode
                 return dataRecord;
             }
 
-            double temp;
-            if (!double.TryParse(split[0], NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
+            double value;
+            if (!double.TryParse(split[0], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 dataRecord.Error = AOBSError.DATA_PARSING_ERROR;
 
                 return dataRecord;
             }
-            dataRecord.ACB = temp;
+            dataRecord.ACB = value;
 
 
             // Sentinels -999 and -888 in the ACB field flag instrument conditions; parsing
@@ -230,19 +230,19 @@ namespace LISST_ABS.AOBSMode
                 dataRecord.Error = AOBSError.OBSTRUCTED_SAMPLE;
             }
 
-            if (!double.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
+            if (!double.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 dataRecord.Error = AOBSError.DATA_PARSING_ERROR;
                 return dataRecord;
             }
-            dataRecord.OBS = temp;
+            dataRecord.OBS = value;
 
 
-            if (!double.TryParse(split[2], NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
+            if (!double.TryParse(split[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 dataRecord.Error = AOBSError.DATA_PARSING_ERROR; return dataRecord;
             }
-            dataRecord.Concentration = temp;
+            dataRecord.Concentration = value;
 
 
             return dataRecord;
@@ -293,7 +293,7 @@ namespace LISST_ABS.AOBSMode
             mainWindow.DisplayedABSValue = acbAve;
             mainWindow.DisplayedOBSValue = obsAve;
 
-            string chartData;
+            string logLine;
             // Each chart is found by its tag, so a chart the user has closed is skipped.
             if (!mainWindow.DisablePlotting)
             {
@@ -325,8 +325,8 @@ namespace LISST_ABS.AOBSMode
 
                 // One space-separated line per sample: timestamp, ABS, OBS and concentration, each
                 // to 2 decimals.
-                chartData = dataRecord.Date.ToString("yyyy/MM/dd HH:mm:ss") + " " + acbAve.ToString("0.00") + " " + obsAve.ToString("0.00") + " " + concentrationAve.ToString("0.00");
-                WriteLineToFile(mainWindow.LogFilePath, chartData);
+                logLine = dataRecord.Date.ToString("yyyy/MM/dd HH:mm:ss") + " " + acbAve.ToString("0.00") + " " + obsAve.ToString("0.00") + " " + concentrationAve.ToString("0.00");
+                WriteLineToFile(mainWindow.LogFilePath, logLine);
 
             }
 
