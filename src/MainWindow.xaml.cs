@@ -567,8 +567,7 @@ namespace LISST_ABS
             dialog.AddExtension = true;
             dialog.OverwritePrompt = true;
 
-            var value = dialog.ShowDialog();
-            if (value == true)
+            if (dialog.ShowDialog() == true)
             {
                 LogFilePath = dialog.FileName;
                 try
